@@ -744,5 +744,174 @@ namespace SyndicateMod
             catch { }
             return "Player";
         }
+
+        // Starts at #3B82F6, the Info notification colour.
+        public Color AccentColor = new Color(59f / 255f, 130f / 255f, 246f / 255f, 1f);
+        public Color WorldColor = new Color(0.1f, 0.1f, 0.1f, 1f);
+        public ColorPickerTarget ActiveColorPickerTarget = ColorPickerTarget.GuiAccent;
+
+        // Two rows of eight swatches.
+        public static readonly Color[] CuratedPalette =
+        {
+            new Color32(0x3B, 0x82, 0xF6, 0xFF), new Color32(0x63, 0x66, 0xF1, 0xFF), new Color32(0x8B, 0x5C, 0xF6, 0xFF), new Color32(0xEC, 0x48, 0x99, 0xFF),
+            new Color32(0xEF, 0x44, 0x44, 0xFF), new Color32(0xF9, 0x73, 0x16, 0xFF), new Color32(0xF5, 0x9E, 0x0B, 0xFF), new Color32(0xEA, 0xB3, 0x08, 0xFF),
+            new Color32(0x84, 0xCC, 0x16, 0xFF), new Color32(0x22, 0xC5, 0x5E, 0xFF), new Color32(0x10, 0xB9, 0x81, 0xFF), new Color32(0x14, 0xB8, 0xA6, 0xFF),
+            new Color32(0x06, 0xB6, 0xD4, 0xFF), new Color32(0x0E, 0xA5, 0xE9, 0xFF), new Color32(0xF1, 0xF5, 0xF9, 0xFF), new Color32(0x64, 0x74, 0x8B, 0xFF),
+        };
+
+        // The picker's content is 236 px wide; the search window's height is recomputed to 80.
+        private Rect _colorPickerWindowRect = new Rect(260f, 200f, 260f, 236f);
+        private Rect _lobbyHostSearchWindowRect = new Rect(540f, 200f, 260f, 80f);
+        private Rect _petHandWindowRect = new Rect(820f, 200f, 300f, 200f);
+        private bool _showColorPickerWindow, _showLobbyHostSearchWindow, _showPetHandWindow;
+        private bool _isDraggingColorPickerWindow, _isDraggingLobbyHostSearchWindow, _isDraggingPetHandWindow;
+        private Vector2 _colorPickerWindowDragOffset, _lobbyHostSearchWindowDragOffset, _petHandWindowDragOffset;
+        private string _draggingWindowId;
+        private bool _isEditingHexInput, _isEditingLobbyHostSearch;
+        private bool _isDraggingSvPicker, _isDraggingHuePicker;
+        private float _pickerHue, _pickerSat, _pickerVal;
+        private Color _lastSyncedColor = Color.clear;
+        private string _hexInputStr = "";
+        private Vector2 _petHandScrollPos;
+        private int _fpsFrameCount;
+        private float _fpsUpdateTimer;
+        private int _fpsDisplay;
+
+        /// <summary>
+        /// Drags a window by its top titleHeight pixels, as DrawWatermarkHUD drags the watermark,
+        /// and keeps it on screen. The press is not consumed, so title-bar buttons still get it.
+        /// </summary>
+        private void HandleWindowDragging(string id, ref Rect rect, ref bool dragging, ref Vector2 offset, float titleHeight)
+        {
+            Event ev = Event.current;
+            if (ev == null) return;
+            if (ev.type == EventType.MouseDown && ev.button == 0)
+            {
+                if (_draggingWindowId == null && new Rect(rect.x, rect.y, rect.width, titleHeight).Contains(ev.mousePosition))
+                {
+                    dragging = true;
+                    _draggingWindowId = id;
+                    offset = ev.mousePosition - new Vector2(rect.x, rect.y);
+                }
+            }
+            else if (dragging && (ev.type == EventType.MouseUp || ((ev.type == EventType.MouseDrag || ev.type == EventType.Repaint) && !Input.GetMouseButton(0))))
+            {
+                dragging = false;
+                _draggingWindowId = null;
+            }
+            else if (dragging && (ev.type == EventType.MouseDrag || ev.type == EventType.Repaint))
+            {
+                rect.x = Mathf.Clamp(ev.mousePosition.x - offset.x, 0f, Screen.width - rect.width);
+                rect.y = Mathf.Clamp(ev.mousePosition.y - offset.y, 0f, Screen.height - rect.height);
+            }
+        }
+
+        /// <summary>True when a left press lands inside; the press is then consumed.</summary>
+        private bool DrawButton(Rect rect, string label, bool active = false, bool compact = false, bool danger = false)
+        {
+            GUIStyle style = new GUIStyle(active ? _buttonActiveStyle : danger ? _buttonDangerStyle : _buttonStyle) { fontSize = compact ? 10 : 11 };
+            GUI.Box(rect, label, style);
+            Event ev = Event.current;
+            if (ev == null || ev.type != EventType.MouseDown || ev.button != 0 || !rect.Contains(ev.mousePosition)) return false;
+            ev.Use();
+            return true;
+        }
+
+        private bool DrawCloseButton(Rect rect) => DrawButton(rect, "✕", false, false, true);
+
+        private void DrawSolidBox(Rect rect, Color color)
+        {
+            Color old = GUI.color;
+            GUI.color = color;
+            GUI.Box(rect, "", _solidStyle);
+            GUI.color = old;
+        }
+
+        private void DrawRectOutline(Rect rect, float thickness, Color color)
+        {
+            DrawSolidBox(new Rect(rect.x, rect.y, rect.width, thickness), color);
+            DrawSolidBox(new Rect(rect.x, rect.yMax - thickness, rect.width, thickness), color);
+            DrawSolidBox(new Rect(rect.x, rect.y + thickness, thickness, rect.height - thickness * 2f), color);
+            DrawSolidBox(new Rect(rect.xMax - thickness, rect.y + thickness, thickness, rect.height - thickness * 2f), color);
+        }
+
+        private static bool IsBackspaceEvent(Event ev) => ev.type == EventType.KeyDown && (ev.keyCode == KeyCode.Backspace || ev.character == '\b');
+
+        private static bool IsTypedCharEvent(Event ev, out char c)
+        {
+            c = ev.character;
+            return ev.type == EventType.KeyDown && c != '\0' && !char.IsControl(c);
+        }
+
+        private static bool IsPasteEvent(Event ev, out string text)
+        {
+            bool paste = ev.type == EventType.KeyDown && ev.keyCode == KeyCode.V && (ev.control || ev.command);
+            text = paste ? GUIUtility.systemCopyBuffer : null;
+            return paste;
+        }
+
+        private static string ColorToHex(Color c)
+        {
+            Color32 c32 = c;
+            return $"#{c32.r:X2}{c32.g:X2}{c32.b:X2}";
+        }
+
+        /// <summary>Six hex digits, '#' optional; anything else is false.</summary>
+        private static bool TryParseHex(string text, out Color color)
+        {
+            color = Color.clear;
+            string hex = (text ?? "").StartsWith("#") ? text.Substring(1) : (text ?? "");
+            if (hex.Length != 6 || !uint.TryParse(hex, System.Globalization.NumberStyles.AllowHexSpecifier, null, out uint v)) return false;
+            color = new Color32((byte)(v >> 16), (byte)(v >> 8), (byte)v, 255);
+            return true;
+        }
+
+        private void ApplyHexInput(string text)
+        {
+            if (!TryParseHex(text, out Color c)) return;
+            ApplyActivePickerColor(c);
+            _lastSyncedColor = Color.clear;
+            SyncHsvFromAccentColor();
+        }
+
+        /// <summary>Sets the colour that ActiveColorPickerTarget names; the world colour tints the main camera.</summary>
+        private void ApplyActivePickerColor(Color c)
+        {
+            if (ActiveColorPickerTarget == ColorPickerTarget.WorldColor)
+            {
+                WorldColor = c;
+                if (Camera.main != null) Camera.main.backgroundColor = c;
+            }
+            else AccentColor = c;
+        }
+
+        private void SyncHsvFromAccentColor()
+        {
+            if (_isDraggingSvPicker || _isDraggingHuePicker) return;
+            Color target = ActiveColorPickerTarget == ColorPickerTarget.WorldColor ? WorldColor : AccentColor;
+            if (target == _lastSyncedColor) return;
+            Color.RGBToHSV(target, out _pickerHue, out _pickerSat, out _pickerVal);
+            _lastSyncedColor = target;
+        }
+
+        private void UpdateColorFromSv(Vector2 mouse, Rect svRect)
+        {
+            _pickerSat = Mathf.Clamp01((mouse.x - svRect.x) / svRect.width);
+            _pickerVal = 1f - Mathf.Clamp01((mouse.y - svRect.y) / svRect.height);
+            ApplyPickerHsv();
+        }
+
+        private void UpdateColorFromHue(Vector2 mouse, Rect hueRect)
+        {
+            _pickerHue = Mathf.Clamp01((mouse.x - hueRect.x) / hueRect.width);
+            ApplyPickerHsv();
+        }
+
+        // The synced colour is set too, so the next sync keeps the hue of a grey.
+        private void ApplyPickerHsv()
+        {
+            _lastSyncedColor = Color.HSVToRGB(_pickerHue, _pickerSat, _pickerVal);
+            ApplyActivePickerColor(_lastSyncedColor);
+        }
     }
 }

@@ -807,5 +807,47 @@ namespace SyndicateMod
                 return $"<color=#{m.Groups[1].Value}{hexAlpha}>";
             }));
         }
+
+        public enum NotificationType { Info, Success, Warning, Danger }
+
+        /// <summary>
+        /// One toast. A class, so the drawing loop can cache its measured width through the
+        /// reference it reads from the list.
+        /// </summary>
+        public class WatermarkNotificationItem
+        {
+            public string PlainText;
+            public string RichMessage;
+            public NotificationType Type;
+            public float StartTime;
+            public float Duration;
+            public float CachedWidth;
+        }
+
+        // Extra slide distance past a toast's own right edge, so it enters from fully off screen.
+        private const float MaxCameraSize = 12f;
+
+        private static readonly List<WatermarkNotificationItem> _activeNotifications = new List<WatermarkNotificationItem>();
+        // Far in the past, so the first notification's sound is not taken for a repeat.
+        private static float _lastSoundPlayTime = -10f;
+        private static string _extractedSoundPath;
+        private static string _cachedSoundPath;
+        private static bool _soundPathSearched;
+        private static byte[] _originalNotificationWavBytes;
+        private static readonly System.Text.RegularExpressions.Regex _richTagRegex = new System.Text.RegularExpressions.Regex("<[^>]+>", System.Text.RegularExpressions.RegexOptions.Compiled);
+        // A <color=#RRGGBB> or <color=#RRGGBBAA> tag; group 1 is RRGGBB.
+        private static readonly System.Text.RegularExpressions.Regex _hexColorRegex = new System.Text.RegularExpressions.Regex("<color=#([0-9A-Fa-f]{6})(?:[0-9A-Fa-f]{2})?>", System.Text.RegularExpressions.RegexOptions.Compiled);
+
+        private UnityEngine.Rect _watermarkRect = new UnityEngine.Rect(12f, 12f, 300f, 28f);
+        private bool _isDraggingWatermark;
+        private UnityEngine.Vector2 _watermarkDragOffset;
+
+        // winmm.dll: the notification sound needs Windows; elsewhere the call throws and the
+        // callers' catch keeps it silent.
+        [System.Runtime.InteropServices.DllImport("winmm.dll", SetLastError = true)]
+        private static extern bool PlaySound(byte[] sound, System.IntPtr hmod, uint flags);
+
+        [System.Runtime.InteropServices.DllImport("winmm.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
+        private static extern int mciSendString(string command, System.Text.StringBuilder returnValue, int returnLength, System.IntPtr hwndCallback);
     }
 }

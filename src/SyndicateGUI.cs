@@ -919,5 +919,130 @@ namespace SyndicateMod
             tex.Apply();
             return tex;
         }
+
+        private bool _isDarkTheme = true;
+        private bool _isGlassTheme = true;
+
+        private GUIStyle _windowStyle, _cardStyle, _titleStyle, _dividerStyle, _inputBoxStyle, _inputBoxFocusStyle, _textFieldStyle;
+        private GUIStyle _hintStyle, _itemTitleStyle, _watermarkBgStyle, _watermarkTextStyle, _iconSearchStyle, _solidStyle;
+        private GUIStyle _buttonStyle, _buttonActiveStyle, _buttonDangerStyle, _switchTrackOffStyle, _sunIconStyle, _moonIconStyle;
+        private GUIStyle _watermarkAccentLineStyle, _switchTrackOnStyle, _switchKnobOnStyle, _sliderFillStyle, _sliderThumbStyle, _sliderThumbHoverStyle, _tabSlidingOverlayStyle;
+        private Texture2D _watermarkAccentLineTex, _switchTrackOnTex, _switchKnobOnTex, _sliderFillTex, _sliderThumbTex, _sliderThumbHoverTex, _tabSlidingOverlayTex;
+        private GUIStyle _svBoxStyle, _hueBarStyle, _pickerRingStyle;
+        private Texture2D _svBoxTex;
+        private float _svBoxHue = -1f;
+
+        // What the styles were last built for, and the textures each rebuild replaces.
+        private bool _stylesBuilt, _builtDarkTheme, _builtGlassTheme;
+        private Color _builtAccent;
+        private readonly System.Collections.Generic.List<Texture2D> _themeTextures = new System.Collections.Generic.List<Texture2D>();
+        private readonly System.Collections.Generic.List<Texture2D> _accentTextures = new System.Collections.Generic.List<Texture2D>();
+
+        /// <summary>
+        /// Runs on every OnGUI and returns at once when nothing changed. A theme flag change
+        /// rebuilds every style; an accent change rebuilds the accent styles, but not while the
+        /// picker is being dragged, so the rebuild waits for the release.
+        /// </summary>
+        private void EnsureStyles()
+        {
+            bool themeChanged = !_stylesBuilt || _builtDarkTheme != _isDarkTheme || _builtGlassTheme != _isGlassTheme;
+            bool accentChanged = _builtAccent != AccentColor && !_isDraggingSvPicker && !_isDraggingHuePicker;
+            if (!themeChanged && !accentChanged) return;
+
+            bool dark = _isDarkTheme;
+            Color text = dark ? new Color(0.93f, 0.94f, 0.97f, 1f) : new Color(0.07f, 0.07f, 0.08f, 1f);
+            Color muted = dark ? new Color(0.56f, 0.57f, 0.62f, 1f) : new Color(0.44f, 0.45f, 0.49f, 1f);
+            Color fill = dark ? new Color(0.08f, 0.09f, 0.11f, 0.96f) : new Color(0.97f, 0.97f, 0.98f, 0.97f);
+            Color field = dark ? new Color(0.05f, 0.06f, 0.07f, 1f) : new Color(1f, 1f, 1f, 1f);
+            Color border = dark ? new Color(1f, 1f, 1f, 0.10f) : new Color(0f, 0f, 0f, 0.12f);
+
+            if (themeChanged)
+            {
+                DestroyTextures(_themeTextures);
+                _windowStyle = MakePanelStyle(_themeTextures, 32, 8f, fill, border);
+                _cardStyle = MakePanelStyle(_themeTextures, 32, 6f, Color.Lerp(fill, text, 0.04f), border);
+                _watermarkBgStyle = MakePanelStyle(_themeTextures, 32, 7f, fill, border);
+                _inputBoxStyle = MakePanelStyle(_themeTextures, 16, 4f, field, border);
+                _buttonStyle = MakePanelStyle(_themeTextures, 16, 5f, Color.Lerp(fill, text, 0.10f), border);
+                _buttonDangerStyle = MakePanelStyle(_themeTextures, 16, 5f, new Color(0.80f, 0.22f, 0.24f, 1f), new Color(0.94f, 0.45f, 0.45f, 1f));
+                _dividerStyle = CreateSolidStyle(Keep(_themeTextures, MakeSolidTexture(4, 4, border)));
+                _solidStyle = CreateSolidStyle(Keep(_themeTextures, MakeSolidTexture(4, 4, Color.white)));
+                _switchTrackOffStyle = CreateSolidStyle(Keep(_themeTextures, MakeToggleTrackTexture(36, 20, Color.Lerp(field, text, 0.18f), Color.Lerp(field, text, 0.10f), Color.Lerp(field, text, 0.28f))));
+                _sunIconStyle = CreateSolidStyle(Keep(_themeTextures, MakeSunTexture(32, text)));
+                _moonIconStyle = CreateSolidStyle(Keep(_themeTextures, MakeMoonTexture(32, text)));
+
+                _titleStyle = MakeTextStyle(text, 13, FontStyle.Bold, TextAnchor.MiddleLeft);
+                _itemTitleStyle = MakeTextStyle(text, 12, FontStyle.Normal, TextAnchor.MiddleLeft);
+                _hintStyle = MakeTextStyle(muted, 11, FontStyle.Normal, TextAnchor.MiddleLeft);
+                _textFieldStyle = MakeTextStyle(text, 12, FontStyle.Normal, TextAnchor.MiddleLeft);
+                _textFieldStyle.padding = new RectOffset(6, 6, 0, 0);
+                _watermarkTextStyle = MakeTextStyle(text, 12, FontStyle.Normal, TextAnchor.MiddleCenter);
+            }
+
+            DestroyTextures(_accentTextures);
+            _buttonActiveStyle = MakePanelStyle(_accentTextures, 16, 5f, AccentColor, Color.Lerp(AccentColor, Color.white, 0.35f));
+            _inputBoxFocusStyle = MakePanelStyle(_accentTextures, 16, 4f, field, AccentColor);
+            UpdateAccentOnlyStyles();
+
+            _stylesBuilt = true;
+            _builtDarkTheme = _isDarkTheme;
+            _builtGlassTheme = _isGlassTheme;
+            _builtAccent = AccentColor;
+        }
+
+        private static Texture2D Keep(System.Collections.Generic.List<Texture2D> owner, Texture2D tex)
+        {
+            owner.Add(tex);
+            return tex;
+        }
+
+        private static void DestroyTextures(System.Collections.Generic.List<Texture2D> textures)
+        {
+            foreach (Texture2D tex in textures) Destroy(tex);
+            textures.Clear();
+        }
+
+        /// <summary>A sliced rounded panel: the glass maker when _isGlassTheme, the plain one otherwise.</summary>
+        private GUIStyle MakePanelStyle(System.Collections.Generic.List<Texture2D> owner, int size, float radius, Color fill, Color border)
+        {
+            Texture2D tex = _isGlassTheme
+                ? MakeGlassRoundedRectTexture(size, radius, 1f, Color.Lerp(fill, Color.white, 0.06f), fill, border, Color.Lerp(border, Color.clear, 0.5f))
+                : MakeRoundedRectTexture(size, radius, 1f, fill, border);
+            return CreateSlicedStyle(Keep(owner, tex), Mathf.RoundToInt(radius));
+        }
+
+        private static GUIStyle MakeTextStyle(Color color, int fontSize, FontStyle fontStyle, TextAnchor alignment)
+        {
+            return new GUIStyle { normal = { textColor = color }, fontSize = fontSize, fontStyle = fontStyle, alignment = alignment, richText = true };
+        }
+
+        /// <summary>Saturation left to right, value bottom to top; rebuilt only when the hue changes.</summary>
+        private GUIStyle GetSvBoxStyle(float hue)
+        {
+            if (_svBoxStyle != null && _svBoxHue == hue) return _svBoxStyle;
+            if (_svBoxTex != null) Destroy(_svBoxTex);
+            _svBoxTex = new Texture2D(32, 32, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp, hideFlags = HideFlags.DontSave };
+            for (int y = 0; y < 32; y++)
+                for (int x = 0; x < 32; x++)
+                    _svBoxTex.SetPixel(x, y, Color.HSVToRGB(hue, x / 31f, y / 31f));
+            _svBoxTex.Apply();
+            _svBoxHue = hue;
+            return _svBoxStyle = CreateSolidStyle(_svBoxTex);
+        }
+
+        /// <summary>Hue left to right at full saturation and value.</summary>
+        private GUIStyle GetHueBarStyle()
+        {
+            if (_hueBarStyle != null) return _hueBarStyle;
+            var tex = new Texture2D(64, 1, TextureFormat.RGBA32, false) { wrapMode = TextureWrapMode.Clamp, hideFlags = HideFlags.DontSave };
+            for (int x = 0; x < 64; x++) tex.SetPixel(x, 0, Color.HSVToRGB(x / 63f, 1f, 1f));
+            tex.Apply();
+            return _hueBarStyle = CreateSolidStyle(tex);
+        }
+
+        private GUIStyle GetPickerRingStyle()
+        {
+            return _pickerRingStyle ??= CreateSolidStyle(MakeRoundedRectTexture(12, 6f, 2f, Color.clear, Color.white));
+        }
     }
 }
