@@ -404,7 +404,6 @@ namespace SyndicateMod
                     if (inputRect.Contains(ev.mousePosition))
                     {
                         _isEditingLobbyHostSearch = true;
-                        ev.Use();
                     }
                     else if (_isEditingLobbyHostSearch)
                     {
@@ -817,7 +816,14 @@ namespace SyndicateMod
             return true;
         }
 
-        private bool DrawCloseButton(Rect rect) => DrawButton(rect, "✕", false, false, true);
+        private bool DrawCloseButton(Rect rect)
+        {
+            if (!DrawButton(rect, "✕", false, false, true)) return false;
+            // The press began a title-bar drag too; a closed window must not keep it.
+            _isDraggingColorPickerWindow = _isDraggingLobbyHostSearchWindow = _isDraggingPetHandWindow = false;
+            _draggingWindowId = null;
+            return true;
+        }
 
         private void DrawSolidBox(Rect rect, Color color)
         {

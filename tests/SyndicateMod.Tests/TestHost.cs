@@ -47,10 +47,10 @@ namespace SyndicateMod.Tests
         public static System.Collections.Generic.List<SyndicateGUI.WatermarkNotificationItem> Notifications =>
             (System.Collections.Generic.List<SyndicateGUI.WatermarkNotificationItem>)Get(typeof(SyndicateGUI), "_activeNotifications");
 
-        /// <summary>Clicks the middle of the first box or label drawn with exactly this text.</summary>
-        public static void Click(string text)
+        /// <summary>Clicks the middle of the nth box or label drawn with exactly this text.</summary>
+        public static void Click(string text, int nth = 0)
         {
-            string[] box = Screen().Select(l => l.Split(' ', 6)).First(p => (p[0] == "box" || p[0] == "label") && p.Length == 6 && p[5].Trim() == text);
+            string[] box = Screen().Select(l => l.Split(' ', 6)).Where(p => (p[0] == "box" || p[0] == "label") && p.Length == 6 && p[5].Trim() == text).ElementAt(nth);
             float x = float.Parse(box[1]) + float.Parse(box[3]) / 2f, y = float.Parse(box[2]) + float.Parse(box[4]) / 2f;
             Run($"click {x} {y}");
         }
