@@ -112,7 +112,7 @@ namespace SyndicateMod
             else
             {
                 bool grab = _grabId != NoTarget;
-                PlayerControl target = FindPlayer(grab ? _grabId : _followId);
+                PlayerControl target = SyndicateGUI.FindPlayerControlById(grab ? _grabId : _followId);
                 if (target == null || target.Data == null || target.Data.Disconnected)
                 {
                     Stop();
@@ -121,14 +121,6 @@ namespace SyndicateMod
                 Vector3 goal = grab ? target.transform.position : target.transform.position + new Vector3(-0.5f, 0f);
                 t.position = Vector3.MoveTowards(t.position, goal, (grab ? GrabSpeed : FollowSpeed) * Time.deltaTime);
             }
-        }
-
-        private static PlayerControl FindPlayer(byte id)
-        {
-            var players = PlayerControl.AllPlayerControls;
-            for (int i = 0; players != null && i < players.Count; i++)
-                if (players[i] != null && players[i].PlayerId == id) return players[i];
-            return null;
         }
 
         /// <summary>

@@ -217,7 +217,7 @@ namespace SyndicateMod
                 Event.current.Use();
         }
 
-        private static PlayerControl FindPlayerControlById(byte id)
+        internal static PlayerControl FindPlayerControlById(byte id)
         {
             var players = PlayerControl.AllPlayerControls;
             if (players == null) return null;
