@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Pipes;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -142,10 +143,11 @@ namespace SyndicateMod
         {
             for (int i = 0; i < 10; i++)
             {
+                NamedPipeClientStream stream = null;
                 try
                 {
                     string pipeName = $"discord-ipc-{i}";
-                    var stream = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut);
+                    stream = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut);
                     stream.Connect(100); // Fast timeout
 
                     var writer = new BinaryWriter(stream);
@@ -182,12 +184,14 @@ namespace SyndicateMod
                         stream.Dispose();
                     }
                 }
-                catch { }
+                catch { stream?.Dispose(); }
             }
             _isConnected = false;
             return false;
         }
 
+        // Shutdown and SetEnabled reach the pipe from other threads than the worker, so its users take turns.
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void Disconnect()
         {
             _isConnected = false;
@@ -203,6 +207,7 @@ namespace SyndicateMod
             _pipeStream = null;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void ClearPresence()
         {
             if (!_isConnected || _writer == null) return;
@@ -220,6 +225,7 @@ namespace SyndicateMod
             catch { }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void UpdatePresence()
         {
             if (!_isConnected || _writer == null) return;

@@ -564,8 +564,8 @@ namespace SyndicateMod
             Vector2 p1, p2, p3;
             // In the default layout the arm ends sit at 35% of the width and at 22% and 78% of the
             // height, with the apex at 65% width and mid-height. With pointingDown the arm ends
-            // are at 35% of the height and the apex is at 65% height, mid-width, with y counted
-            // upward from row 0.
+            // are at 65% of the height and the apex is at 35% height, mid-width: y counts upward
+            // from row 0, the bottom row, so the apex shows below the arm ends.
             if (!pointingDown)
             {
                 p1 = new Vector2(width * 0.35f, height * 0.22f);
@@ -574,9 +574,9 @@ namespace SyndicateMod
             }
             else
             {
-                p1 = new Vector2(width * 0.22f, height * 0.35f);
-                p2 = new Vector2(width * 0.50f, height * 0.65f);
-                p3 = new Vector2(width * 0.78f, height * 0.35f);
+                p1 = new Vector2(width * 0.22f, height * 0.65f);
+                p2 = new Vector2(width * 0.50f, height * 0.35f);
+                p3 = new Vector2(width * 0.78f, height * 0.65f);
             }
 
             // thickness is compared with the distance to the nearest segment, so it is a
@@ -701,7 +701,7 @@ namespace SyndicateMod
             tex.hideFlags = HideFlags.DontSave;
 
             // The end radius is (height-1)/2, so a 20 px track gets 9.5; the centre segment runs
-            // along height 9.5 from x 9.5 to width-9.5.
+            // along height 10, the middle of the pixel centres, from x 9.5 to width-9.5.
             float outerRadius = (height - 1) * 0.5f;
             for (int y = 0; y < height; y++)
             {
@@ -712,10 +712,10 @@ namespace SyndicateMod
                 {
                     // Capsule shape distance from horizontal center segment
                     float closestX = Mathf.Clamp(x + 0.5f, outerRadius, width - outerRadius);
-                    float closestY = (height - 1f) * 0.5f;
-                    // Example for 36x20: pixel (18,9) lies on the segment at distance 0 and gets
-                    // the fill. Pixel (18,0) is 9 away, above 8.3 but not above 9.0, so it gets
-                    // the solid border.
+                    float closestY = height * 0.5f;
+                    // Example for 36x20: pixel (18,9) is 0.5 from the segment and gets the fill.
+                    // Pixels (18,0) and (18,19) are 9.5 away, in the rim band above 9.0, so both
+                    // get half the border alpha.
                     float dist = Vector2.Distance(new Vector2(x + 0.5f, y + 0.5f), new Vector2(closestX, closestY));
 
                     Color pixel;

@@ -81,6 +81,14 @@ namespace SyndicateMod.Tests
         }
 
         [Fact]
+        public void ChevronPointingDownHasItsApexBelowItsArms()
+        {
+            var tex = (Texture2D)TestHost.Call(typeof(SyndicateGUI), "MakeChevronTexture", 16, 16, Color.white, true);
+            Assert.True(tex.GetPixel(7, 5).a > 0.5f);
+            Assert.Equal(0f, tex.GetPixel(7, 10).a);
+        }
+
+        [Fact]
         public void SoundIsLookedUpEmbeddedFirstThenInThePluginFolder()
         {
             TestHost.Reset();
