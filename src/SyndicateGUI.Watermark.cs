@@ -11,12 +11,13 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using BepInEx;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using System.Collections.Generic;
-using Hazel;
-using TMPro;
 using InnerNet;
 
 namespace SyndicateMod
@@ -38,28 +39,28 @@ namespace SyndicateMod
                 // Keeps the single-line watermark from wrapping or being cut off when the measured
                 // width is tight.
                 _watermarkTextStyle.wordWrap = false;
-                _watermarkTextStyle.clipping = UnityEngine.TextClipping.Overflow;
+                _watermarkTextStyle.clipping = TextClipping.Overflow;
             }
 
-            UnityEngine.Event evt = UnityEngine.Event.current;
+            Event evt = Event.current;
             if (evt != null)
             {
                 // The drag starts only on a left click inside the current rectangle. The offset is
                 // stored so the box keeps its grab point: a click at (50,20) on a box at (40,10)
                 // gives offset (10,10), and moving the mouse to (300,200) then places the box at
                 // (290,190).
-                if (evt.type == UnityEngine.EventType.MouseDown && evt.button == 0)
+                if (evt.type == EventType.MouseDown && evt.button == 0)
                 {
                     if (_watermarkRect.Contains(evt.mousePosition))
                     {
                         _isDraggingWatermark = true;
-                        _watermarkDragOffset = evt.mousePosition - new UnityEngine.Vector2(_watermarkRect.x, _watermarkRect.y);
+                        _watermarkDragOffset = evt.mousePosition - new Vector2(_watermarkRect.x, _watermarkRect.y);
                         // Consuming the event stops other IMGUI controls from also reacting to the
                         // click that started the drag.
                         evt.Use();
                     }
                 }
-                else if (evt.type == UnityEngine.EventType.MouseUp && evt.button == 0)
+                else if (evt.type == EventType.MouseUp && evt.button == 0)
                 {
                     if (_isDraggingWatermark)
                     {
@@ -72,15 +73,15 @@ namespace SyndicateMod
                     // Repaint is handled as well as MouseDrag so the position keeps tracking the
                     // cursor on frames where no drag event arrives. The live button state ends the
                     // drag if the release happened outside the IMGUI event stream.
-                    if (evt.type == UnityEngine.EventType.MouseDrag || evt.type == UnityEngine.EventType.Repaint)
+                    if (evt.type == EventType.MouseDrag || evt.type == EventType.Repaint)
                     {
-                        if (UnityEngine.Input.GetMouseButton(0))
+                        if (Input.GetMouseButton(0))
                         {
-                            UnityEngine.Vector2 mousePos = evt.mousePosition;
+                            Vector2 mousePos = evt.mousePosition;
                             // The clamp keeps the whole box on screen using the width measured on
                             // the previous call.
-                            _watermarkRect.x = UnityEngine.Mathf.Clamp(mousePos.x - _watermarkDragOffset.x, 0f, UnityEngine.Screen.width - _watermarkRect.width);
-                            _watermarkRect.y = UnityEngine.Mathf.Clamp(mousePos.y - _watermarkDragOffset.y, 0f, UnityEngine.Screen.height - _watermarkRect.height);
+                            _watermarkRect.x = Mathf.Clamp(mousePos.x - _watermarkDragOffset.x, 0f, Screen.width - _watermarkRect.width);
+                            _watermarkRect.y = Mathf.Clamp(mousePos.y - _watermarkDragOffset.y, 0f, Screen.height - _watermarkRect.height);
                         }
                         else
                         {
@@ -95,8 +96,8 @@ namespace SyndicateMod
             // back to x = 12.
             if (_watermarkRect.x < 0f) _watermarkRect.x = 12f;
             if (_watermarkRect.y < 0f) _watermarkRect.y = 12f;
-            if (_watermarkRect.x > UnityEngine.Screen.width - 40) _watermarkRect.x = 12f;
-            if (_watermarkRect.y > UnityEngine.Screen.height - 30) _watermarkRect.y = 12f;
+            if (_watermarkRect.x > Screen.width - 40) _watermarkRect.x = 12f;
+            if (_watermarkRect.y > Screen.height - 30) _watermarkRect.y = 12f;
 
             string playerName = GetLocalPlayerName();
             int ping = GetCurrentPing();
@@ -130,16 +131,16 @@ namespace SyndicateMod
             // Width is the measured untagged text, rounded up, plus 24 px of padding. Height is
             // fixed at 28, so the box resizes each call as the name, frame rate or ping change
             // length.
-            float textWidth = UnityEngine.Mathf.Ceil(_watermarkTextStyle.CalcSize(new UnityEngine.GUIContent(calcText)).x) + 24f;
+            float textWidth = Mathf.Ceil(_watermarkTextStyle.CalcSize(new GUIContent(calcText)).x) + 24f;
             float textHeight = 28f;
 
             _watermarkRect.width = textWidth;
             _watermarkRect.height = textHeight;
 
             // The box is drawn before the label so the text sits on top of the background.
-            UnityEngine.GUI.Box(_watermarkRect, "", _watermarkBgStyle);
+            GUI.Box(_watermarkRect, "", _watermarkBgStyle);
 
-            UnityEngine.GUI.Label(_watermarkRect, watermarkText, _watermarkTextStyle);
+            GUI.Label(_watermarkRect, watermarkText, _watermarkTextStyle);
 
             // Notifications are drawn after the watermark because their position depends on the
             // rectangle just sized and moved above.
@@ -178,7 +179,7 @@ namespace SyndicateMod
 
                     if (Palette.PlayerColors != null && colorId >= 0 && colorId < Palette.PlayerColors.Length)
                     {
-                        UnityEngine.Color c = Palette.PlayerColors[colorId];
+                        Color c = Palette.PlayerColors[colorId];
                         // Dark colors are lightened so names stay readable on the overlay. The
                         // luminance uses weights 0.299, 0.587 and 0.114; for example, gray 0.2 on
                         // all channels gives 0.2, which is below 0.35, so it is blended 40% toward
@@ -186,9 +187,9 @@ namespace SyndicateMod
                         float luminance = 0.299f * c.r + 0.587f * c.g + 0.114f * c.b;
                         if (luminance < 0.35f)
                         {
-                            c = UnityEngine.Color.Lerp(c, UnityEngine.Color.white, 0.4f);
+                            c = Color.Lerp(c, Color.white, 0.4f);
                         }
-                        UnityEngine.Color32 c32 = c;
+                        Color32 c32 = c;
                         return $"#{c32.r:X2}{c32.g:X2}{c32.b:X2}";
                     }
                 }
@@ -207,7 +208,7 @@ namespace SyndicateMod
             {
                 // Removes anything between angle brackets, then drops the bracket markers and
                 // pipes. A null message is treated as empty.
-                string plainText = System.Text.RegularExpressions.Regex.Replace(richMessage ?? "", "<[^>]+>", "");
+                string plainText = Regex.Replace(richMessage ?? "", "<[^>]+>", "");
                 plainText = plainText.Replace("[!]", "").Replace("[+]", "").Replace("[*]", "").Replace("|", "").Trim();
                 TriggerRawNotification(richMessage ?? "", plainText, type, duration);
             }
@@ -223,15 +224,15 @@ namespace SyndicateMod
         /// </summary>
         public static string GetNotificationSoundPath()
         {
-            if (_extractedSoundPath != null && System.IO.File.Exists(_extractedSoundPath))
+            if (_extractedSoundPath != null && File.Exists(_extractedSoundPath))
             {
                 return _extractedSoundPath;
             }
 
             try
             {
-                string bepinexPath = System.IO.Path.Combine(BepInEx.Paths.PluginPath, "Notification.mp3");
-                if (System.IO.File.Exists(bepinexPath))
+                string bepinexPath = Path.Combine(Paths.PluginPath, "Notification.mp3");
+                if (File.Exists(bepinexPath))
                 {
                     return _extractedSoundPath = bepinexPath;
                 }
@@ -240,24 +241,24 @@ namespace SyndicateMod
 
             try
             {
-                string baseDir = System.AppDomain.CurrentDomain.BaseDirectory;
-                string modObj = System.IO.Path.Combine(baseDir, "mod", "obj", "Notification.mp3");
-                if (System.IO.File.Exists(modObj)) return _extractedSoundPath = modObj;
-                string directObj = System.IO.Path.Combine(baseDir, "obj", "Notification.mp3");
-                if (System.IO.File.Exists(directObj)) return _extractedSoundPath = directObj;
+                string baseDir = AppDomain.CurrentDomain.BaseDirectory;
+                string modObj = Path.Combine(baseDir, "mod", "obj", "Notification.mp3");
+                if (File.Exists(modObj)) return _extractedSoundPath = modObj;
+                string directObj = Path.Combine(baseDir, "obj", "Notification.mp3");
+                if (File.Exists(directObj)) return _extractedSoundPath = directObj;
             }
             catch { }
 
             try
             {
-                System.Reflection.Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
+                Assembly asm = Assembly.GetExecutingAssembly();
                 string[] resourceNames = asm.GetManifestResourceNames();
                 string foundResource = null;
                 for (int i = 0; i < resourceNames.Length; i++)
                 {
                     // The resource is matched by suffix, ignoring case, because manifest resource
                     // names carry a namespace prefix. The first match wins.
-                    if (resourceNames[i].EndsWith("Notification.mp3", System.StringComparison.OrdinalIgnoreCase))
+                    if (resourceNames[i].EndsWith("Notification.mp3", StringComparison.OrdinalIgnoreCase))
                     {
                         foundResource = resourceNames[i];
                         break;
@@ -266,18 +267,18 @@ namespace SyndicateMod
 
                 if (foundResource != null)
                 {
-                    using (System.IO.Stream stream = asm.GetManifestResourceStream(foundResource))
+                    using (Stream stream = asm.GetManifestResourceStream(foundResource))
                     {
                         if (stream != null)
                         {
                             // The resource is written to a fixed temp file name, and that file is
                             // overwritten every time this step is reached.
-                            string tempFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Syndicate_Notification_Sound_v3.mp3");
-                            using (System.IO.FileStream fs = new System.IO.FileStream(tempFile, System.IO.FileMode.Create, System.IO.FileAccess.Write))
+                            string tempFile = Path.Combine(Path.GetTempPath(), "Syndicate_Notification_Sound_v3.mp3");
+                            using (FileStream fs = new FileStream(tempFile, FileMode.Create, FileAccess.Write))
                             {
                                 stream.CopyTo(fs);
                             }
-                            if (System.IO.File.Exists(tempFile))
+                            if (File.Exists(tempFile))
                             {
                                 return _extractedSoundPath = tempFile;
                             }
@@ -285,14 +286,14 @@ namespace SyndicateMod
                     }
                 }
             }
-            catch (System.Exception e)
+            catch (Exception e)
             {
-                UnityEngine.Debug.LogWarning("[Syndicate] Failed to extract sound resource: " + e.Message);
+                Debug.LogWarning("[Syndicate] Failed to extract sound resource: " + e.Message);
             }
 
             // This last check resolves against the process working directory, and the full path is
             // stored so later lookups do not depend on it.
-            if (System.IO.File.Exists("Notification.mp3")) return _extractedSoundPath = System.IO.Path.GetFullPath("Notification.mp3");
+            if (File.Exists("Notification.mp3")) return _extractedSoundPath = Path.GetFullPath("Notification.mp3");
             return null;
         }
 
@@ -306,17 +307,17 @@ namespace SyndicateMod
             if (_originalNotificationWavBytes != null) return _originalNotificationWavBytes;
             try
             {
-                System.Reflection.Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
+                Assembly asm = Assembly.GetExecutingAssembly();
                 string[] resourceNames = asm.GetManifestResourceNames();
                 for (int i = 0; i < resourceNames.Length; i++)
                 {
-                    if (resourceNames[i].EndsWith("Notification.wav", System.StringComparison.OrdinalIgnoreCase))
+                    if (resourceNames[i].EndsWith("Notification.wav", StringComparison.OrdinalIgnoreCase))
                     {
-                        using (System.IO.Stream stream = asm.GetManifestResourceStream(resourceNames[i]))
+                        using (Stream stream = asm.GetManifestResourceStream(resourceNames[i]))
                         {
                             if (stream != null)
                             {
-                                using (System.IO.MemoryStream ms = new System.IO.MemoryStream())
+                                using (MemoryStream ms = new MemoryStream())
                                 {
                                     stream.CopyTo(ms);
                                     return _originalNotificationWavBytes = ms.ToArray();
@@ -330,13 +331,13 @@ namespace SyndicateMod
 
             try
             {
-                string bepinexWav = System.IO.Path.Combine(BepInEx.Paths.PluginPath, "Notification.wav");
-                if (System.IO.File.Exists(bepinexWav)) return _originalNotificationWavBytes = System.IO.File.ReadAllBytes(bepinexWav);
+                string bepinexWav = Path.Combine(Paths.PluginPath, "Notification.wav");
+                if (File.Exists(bepinexWav)) return _originalNotificationWavBytes = File.ReadAllBytes(bepinexWav);
 
-                string exeDirWav = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Notification.wav");
-                if (System.IO.File.Exists(exeDirWav)) return _originalNotificationWavBytes = System.IO.File.ReadAllBytes(exeDirWav);
+                string exeDirWav = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Notification.wav");
+                if (File.Exists(exeDirWav)) return _originalNotificationWavBytes = File.ReadAllBytes(exeDirWav);
 
-                if (System.IO.File.Exists("Notification.wav")) return _originalNotificationWavBytes = System.IO.File.ReadAllBytes("Notification.wav");
+                if (File.Exists("Notification.wav")) return _originalNotificationWavBytes = File.ReadAllBytes("Notification.wav");
             }
             catch { }
             return null;
@@ -457,7 +458,7 @@ namespace SyndicateMod
 
                     if (targetVent != null)
                     {
-                        UnityEngine.Vector2 ventPos = targetVent.transform.position;
+                        Vector2 ventPos = targetVent.transform.position;
                         PlayerControl closestPlayer = null;
                         // The 4.0 start value is the search radius; a player exactly 4 units away
                         // does not count.
@@ -471,7 +472,7 @@ namespace SyndicateMod
                                 PlayerControl p = playerList[i];
                                 if (p != null && p != local && p.Data != null && !p.Data.IsDead)
                                 {
-                                    float dist = UnityEngine.Vector2.Distance(p.transform.position, ventPos);
+                                    float dist = Vector2.Distance(p.transform.position, ventPos);
                                     if (dist < minDist)
                                     {
                                         minDist = dist;
@@ -496,13 +497,13 @@ namespace SyndicateMod
         /// </summary>
         public static void PlayNotificationSound()
         {
-            float currentTime = UnityEngine.Time.unscaledTime;
+            float currentTime = Time.unscaledTime;
             if (currentTime - _lastSoundPlayTime < 0.25f) return;
             _lastSoundPlayTime = currentTime;
 
             // Loading and playback run on a thread-pool thread, so file access and extraction
             // never block the frame that raised the notification.
-            System.Threading.ThreadPool.QueueUserWorkItem(_ =>
+            ThreadPool.QueueUserWorkItem(_ =>
             {
                 try { PlayNotificationSoundInternal(); } catch { }
             });
@@ -517,7 +518,7 @@ namespace SyndicateMod
                 byte[] wavBytes = GetOriginalNotificationWavBytes();
                 if (wavBytes != null && wavBytes.Length > 0)
                 {
-                    PlaySound(wavBytes, System.IntPtr.Zero, 5u);
+                    PlaySound(wavBytes, IntPtr.Zero, 5u);
                     return;
                 }
             }
@@ -533,14 +534,14 @@ namespace SyndicateMod
                     _soundPathSearched = true;
                 }
 
-                if (!string.IsNullOrEmpty(_cachedSoundPath) && System.IO.File.Exists(_cachedSoundPath))
+                if (!string.IsNullOrEmpty(_cachedSoundPath) && File.Exists(_cachedSoundPath))
                 {
                     // The alias is closed before reopening so the next open can reuse the same
                     // alias name. The open result must be 0 before `play` is sent.
-                    mciSendString("close notif_sound", null, 0, System.IntPtr.Zero);
-                    if (mciSendString("open \"" + _cachedSoundPath + "\" type mpegvideo alias notif_sound", null, 0, System.IntPtr.Zero) == 0)
+                    mciSendString("close notif_sound", null, 0, IntPtr.Zero);
+                    if (mciSendString("open \"" + _cachedSoundPath + "\" type mpegvideo alias notif_sound", null, 0, IntPtr.Zero) == 0)
                     {
-                        mciSendString("play notif_sound from 0", null, 0, System.IntPtr.Zero);
+                        mciSendString("play notif_sound from 0", null, 0, IntPtr.Zero);
                     }
                 }
             }
@@ -556,7 +557,7 @@ namespace SyndicateMod
         {
             try
             {
-                float now = UnityEngine.Time.unscaledTime;
+                float now = Time.unscaledTime;
                 lock (_activeNotifications)
                 {
                     for (int i = 0; i < _activeNotifications.Count; i++)
@@ -605,13 +606,13 @@ namespace SyndicateMod
 
                 // Any casing of `Enabled`, `Enable`, `Disabled` or `Disable` is normalized to
                 // `Enable` or `Disable`, which selects the toggle layout below.
-                if (string.Equals(cleanDetails, "Enabled", System.StringComparison.OrdinalIgnoreCase) ||
-                    string.Equals(cleanDetails, "Enable", System.StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(cleanDetails, "Enabled", StringComparison.OrdinalIgnoreCase) ||
+                    string.Equals(cleanDetails, "Enable", StringComparison.OrdinalIgnoreCase))
                 {
                     cleanDetails = "Enable";
                 }
-                else if (string.Equals(cleanDetails, "Disabled", System.StringComparison.OrdinalIgnoreCase) ||
-                         string.Equals(cleanDetails, "Disable", System.StringComparison.OrdinalIgnoreCase))
+                else if (string.Equals(cleanDetails, "Disabled", StringComparison.OrdinalIgnoreCase) ||
+                         string.Equals(cleanDetails, "Disable", StringComparison.OrdinalIgnoreCase))
                 {
                     cleanDetails = "Disable";
                 }
@@ -649,9 +650,9 @@ namespace SyndicateMod
                 string plainText = StripRichTags(fullRich);
                 TriggerRawNotification(fullRich, plainText, type, duration);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                UnityEngine.Debug.LogWarning("[Syndicate] Notification error: " + ex.Message);
+                Debug.LogWarning("[Syndicate] Notification error: " + ex.Message);
             }
         }
 
@@ -677,7 +678,7 @@ namespace SyndicateMod
         {
             if (_watermarkBgStyle == null || _watermarkTextStyle == null) return;
 
-            float now = UnityEngine.Time.unscaledTime;
+            float now = Time.unscaledTime;
 
             lock (_activeNotifications)
             {
@@ -698,10 +699,10 @@ namespace SyndicateMod
             // The stack grows upward when the watermark is within 140 px of the bottom edge, for
             // example at y above 940 on a 1080-high screen. The first item then sits 32 px above
             // the watermark.
-            bool stackUpwards = _watermarkRect.y > UnityEngine.Screen.height - 140f;
+            bool stackUpwards = _watermarkRect.y > Screen.height - 140f;
             float stackStartY = stackUpwards ? (_watermarkRect.y - 32f) : (_watermarkRect.y + _watermarkRect.height + 6f);
 
-            UnityEngine.Color oldColor = UnityEngine.GUI.color;
+            Color oldColor = GUI.color;
 
             lock (_activeNotifications)
             {
@@ -717,8 +718,8 @@ namespace SyndicateMod
                     // 24, and empty text is measured as `Notification`.
                     if (notif.CachedWidth <= 0f)
                     {
-                        UnityEngine.Vector2 textSize = _watermarkTextStyle.CalcSize(new UnityEngine.GUIContent(plainText.Length > 0 ? plainText : "Notification"));
-                        notif.CachedWidth = UnityEngine.Mathf.Clamp(textSize.x + 24f, 80f, UnityEngine.Screen.width - 24f);
+                        Vector2 textSize = _watermarkTextStyle.CalcSize(new GUIContent(plainText.Length > 0 ? plainText : "Notification"));
+                        notif.CachedWidth = Mathf.Clamp(textSize.x + 24f, 80f, Screen.width - 24f);
                     }
 
                     float notifWidth = notif.CachedWidth;
@@ -727,29 +728,29 @@ namespace SyndicateMod
                     float targetX = _watermarkRect.x;
                     // Items are aligned to the watermark's left edge, then pushed left so they end
                     // 12 px from the right edge, and never start left of 12 px.
-                    if (targetX + notifWidth > UnityEngine.Screen.width - 12f)
+                    if (targetX + notifWidth > Screen.width - 12f)
                     {
-                        targetX = UnityEngine.Screen.width - notifWidth - 12;
+                        targetX = Screen.width - notifWidth - 12;
                     }
                     if (targetX < 12f) targetX = 12f;
 
                     // The entry slide takes 0.35 s with a cubic ease-out, and the fade-in takes
                     // 0.18 s. At age 0.175 s the slide is 0.875 done and the opacity is already at
                     // its maximum.
-                    float inT = UnityEngine.Mathf.Clamp01(age / 0.35f);
-                    float easeOutT = 1f - UnityEngine.Mathf.Pow(1f - inT, 3f);
+                    float inT = Mathf.Clamp01(age / 0.35f);
+                    float easeOutT = 1f - Mathf.Pow(1f - inT, 3f);
 
-                    float opacity = UnityEngine.Mathf.Clamp01(age / 0.18f);
+                    float opacity = Mathf.Clamp01(age / 0.18f);
                     // The exit is keyed to the remaining time over the last 0.28 s and squared.
                     // With 0.14 s left, the factor is 0.25: alpha is multiplied by 0.25 and the
                     // item is shifted left by 0.75 × 45 = 33.75 px.
-                    float outT = UnityEngine.Mathf.Clamp01(remaining / 0.28f);
+                    float outT = Mathf.Clamp01(remaining / 0.28f);
                     float easeInT = outT * outT;
                     float finalAlpha = opacity * easeInT;
 
                     // The slide starts at least 150 px to the left, or farther for wide or
                     // right-placed items, so new items enter from off the left side.
-                    float slideDist = UnityEngine.Mathf.Max(targetX + notifWidth + MaxCameraSize, 150f);
+                    float slideDist = Mathf.Max(targetX + notifWidth + MaxCameraSize, 150f);
                     float slideX = -(1f - easeOutT) * slideDist;
 
                     float offsetX = -(1f - easeInT) * 45f;
@@ -757,19 +758,19 @@ namespace SyndicateMod
                     float animatedX = targetX + slideX + offsetX;
                     float animatedY = stackStartY;
 
-                    UnityEngine.Rect popupRect = new UnityEngine.Rect(animatedX, animatedY, notifWidth, notifHeight);
+                    Rect popupRect = new Rect(animatedX, animatedY, notifWidth, notifHeight);
 
                     // The alpha is applied both to the tint and to the content color. The original
                     // tint is restored after the loop so later IMGUI drawing is not faded.
-                    UnityEngine.GUI.color = new UnityEngine.Color(oldColor.r, oldColor.g, oldColor.b, oldColor.a * finalAlpha);
-                    UnityEngine.GUI.contentColor = new UnityEngine.Color(1f, 1f, 1f, finalAlpha);
-                    UnityEngine.GUI.Box(popupRect, "", _watermarkBgStyle);
+                    GUI.color = new Color(oldColor.r, oldColor.g, oldColor.b, oldColor.a * finalAlpha);
+                    GUI.contentColor = new Color(1f, 1f, 1f, finalAlpha);
+                    GUI.Box(popupRect, "", _watermarkBgStyle);
 
-                    _watermarkTextStyle.normal.textColor = new UnityEngine.Color(1f, 1f, 1f, finalAlpha);
+                    _watermarkTextStyle.normal.textColor = new Color(1f, 1f, 1f, finalAlpha);
                     // The explicit color tags in the message would ignore the faded content color,
                     // so the alpha is written into each tag.
                     string labelToDraw = ApplyAlphaToRichText(notif.RichMessage, finalAlpha);
-                    UnityEngine.GUI.Label(popupRect, labelToDraw, _watermarkTextStyle);
+                    GUI.Label(popupRect, labelToDraw, _watermarkTextStyle);
 
                     // Each item moves the next one by its 26 px height plus a 6 px gap, in the
                     // chosen direction.
@@ -784,8 +785,8 @@ namespace SyndicateMod
                 }
             }
 
-            UnityEngine.GUI.contentColor = UnityEngine.Color.white;
-            UnityEngine.GUI.color = oldColor;
+            GUI.contentColor = Color.white;
+            GUI.color = oldColor;
         }
 
         /// <summary>
@@ -798,11 +799,11 @@ namespace SyndicateMod
         {
             if (string.IsNullOrEmpty(richText)) return "";
 
-            int alphaInt = UnityEngine.Mathf.RoundToInt(alpha * 255f);
-            alphaInt = UnityEngine.Mathf.Clamp(alphaInt, 0, 255);
+            int alphaInt = Mathf.RoundToInt(alpha * 255f);
+            alphaInt = Mathf.Clamp(alphaInt, 0, 255);
             string hexAlpha = ((byte)alphaInt).ToString("X2");
 
-            return _hexColorRegex.Replace(richText, new System.Text.RegularExpressions.MatchEvaluator(m =>
+            return _hexColorRegex.Replace(richText, new MatchEvaluator(m =>
             {
                 return $"<color=#{m.Groups[1].Value}{hexAlpha}>";
             }));
@@ -834,20 +835,20 @@ namespace SyndicateMod
         private static string _cachedSoundPath;
         private static bool _soundPathSearched;
         private static byte[] _originalNotificationWavBytes;
-        private static readonly System.Text.RegularExpressions.Regex _richTagRegex = new System.Text.RegularExpressions.Regex("<[^>]+>", System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static readonly Regex _richTagRegex = new Regex("<[^>]+>", RegexOptions.Compiled);
         // A <color=#RRGGBB> or <color=#RRGGBBAA> tag; group 1 is RRGGBB.
-        private static readonly System.Text.RegularExpressions.Regex _hexColorRegex = new System.Text.RegularExpressions.Regex("<color=#([0-9A-Fa-f]{6})(?:[0-9A-Fa-f]{2})?>", System.Text.RegularExpressions.RegexOptions.Compiled);
+        private static readonly Regex _hexColorRegex = new Regex("<color=#([0-9A-Fa-f]{6})(?:[0-9A-Fa-f]{2})?>", RegexOptions.Compiled);
 
-        private UnityEngine.Rect _watermarkRect = new UnityEngine.Rect(12f, 12f, 300f, 28f);
+        private Rect _watermarkRect = new Rect(12f, 12f, 300f, 28f);
         private bool _isDraggingWatermark;
-        private UnityEngine.Vector2 _watermarkDragOffset;
+        private Vector2 _watermarkDragOffset;
 
         // winmm.dll: the notification sound needs Windows; elsewhere the call throws and the
         // callers' catch keeps it silent.
-        [System.Runtime.InteropServices.DllImport("winmm.dll", SetLastError = true)]
-        private static extern bool PlaySound(byte[] sound, System.IntPtr hmod, uint flags);
+        [DllImport("winmm.dll", SetLastError = true)]
+        private static extern bool PlaySound(byte[] sound, IntPtr hmod, uint flags);
 
-        [System.Runtime.InteropServices.DllImport("winmm.dll", CharSet = System.Runtime.InteropServices.CharSet.Unicode)]
-        private static extern int mciSendString(string command, System.Text.StringBuilder returnValue, int returnLength, System.IntPtr hwndCallback);
+        [DllImport("winmm.dll", CharSet = CharSet.Unicode)]
+        private static extern int mciSendString(string command, StringBuilder returnValue, int returnLength, IntPtr hwndCallback);
     }
 }
