@@ -7,13 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
 
-using AmongUs.GameOptions;
-
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-
 using InnerNet;
-
-using UnityEngine;
 
 // We use named pipes to communicate directly with Discord.
 

@@ -6,10 +6,7 @@ using System.Globalization;
 using HarmonyLib;
 
 using UnityEngine;
-using UnityEngine.UI;
 
-using InnerNet;
-using Il2CppInterop.Runtime;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 
 namespace SyndicateMod

@@ -8,19 +8,11 @@
  * LobbyHostSearchFeature.SearchQuery, and the pet window forwards every button press to
  * PetHandFeatures.
  */
-using BepInEx.Unity.IL2CPP.Utils;
-using HarmonyLib;
 using AmongUs.Data;
-using Il2CppInterop.Runtime.Injection;
 
 using System;
 using System.Collections.Generic;
-using System.Collections.Concurrent;
-using System.IO.Pipes;
-using System.Security.Cryptography;
 using UnityEngine;
-using UnityEngine.UI;
-using Il2CppInterop.Runtime;
 
 namespace SyndicateMod
 {

@@ -1,18 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Pipes;
 using AmongUs.GameOptions;
-using BepInEx.Unity.IL2CPP;
-using HarmonyLib;
-using Hazel;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.Attributes;
-using Il2CppInterop.Runtime.Injection;
 using UnityEngine;
-using UnityEngine.UI;
 using System.Collections;
-using System.Collections.Concurrent;
-using Random = System.Random;
 
 
 namespace SyndicateMod

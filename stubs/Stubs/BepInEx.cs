@@ -34,5 +34,3 @@ namespace BepInEx.Unity.IL2CPP
         }
     }
 }
-
-namespace BepInEx.Unity.IL2CPP.Utils { public static class MonoBehaviourExtensions { } }

@@ -5,8 +5,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-namespace Il2CppInterop.Runtime { public static class IL2CPP { } }
-
 namespace Il2CppInterop.Runtime.InteropTypes
 {
     public class Il2CppObjectBase
@@ -35,12 +33,6 @@ namespace Il2CppInterop.Runtime.Injection
         public static readonly HashSet<Type> Registered = new HashSet<Type>();
         public static void RegisterTypeInIl2Cpp<T>() => Registered.Add(typeof(T));
     }
-}
-
-namespace Il2CppInterop.Runtime.Attributes
-{
-    [AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Field)]
-    public class HideFromIl2CppAttribute : Attribute { }
 }
 
 namespace Il2CppSystem.Collections.Generic

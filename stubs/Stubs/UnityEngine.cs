@@ -1,15 +1,12 @@
-// Stand-in for the Unity engine (UnityEngine, UnityEngine.UI, UnityEngine.SceneManagement): only the
-// members the plug-in calls, plus EngineLoop, the player loop that the host program drives. Nothing
-// is rasterised: GUI.Box and GUI.Label record what a Repaint draws, for the host's `screen` command.
+// Stand-in for the Unity engine (UnityEngine): only the members the plug-in calls, plus EngineLoop,
+// the player loop that the host program drives. Nothing is rasterised: GUI.Box and GUI.Label record
+// what a Repaint draws, for the host's `screen` command.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using Il2CppInterop.Runtime.InteropTypes;
-
-namespace UnityEngine.UI { public class Graphic { } }
-namespace UnityEngine.SceneManagement { public class SceneManager { } }
 
 namespace UnityEngine
 {
