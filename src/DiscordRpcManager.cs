@@ -150,7 +150,7 @@ namespace SyndicateMod
                     // Handshake is required first
                     string handshake = $"{{\"v\":1,\"client_id\":\"{CLIENT_ID}\"}}";
                     byte[] bytes = Encoding.UTF8.GetBytes(handshake);
-                    writer.Write((int)0);
+                    writer.Write(0);
                     writer.Write(bytes.Length);
                     writer.Write(bytes);
                     writer.Flush();
@@ -211,7 +211,7 @@ namespace SyndicateMod
                 string nonce = Guid.NewGuid().ToString("N");
                 string json = $"{{\"cmd\":\"SET_ACTIVITY\",\"args\":{{\"pid\":{pid},\"activity\":null}},\"nonce\":\"{nonce}\"}}";
                 byte[] b = Encoding.UTF8.GetBytes(json);
-                _writer.Write((int)1);
+                _writer.Write(1);
                 _writer.Write(b.Length);
                 _writer.Write(b);
                 _writer.Flush();
@@ -267,7 +267,7 @@ namespace SyndicateMod
 
             try
             {
-                _writer.Write((int)1);
+                _writer.Write(1);
                 _writer.Write(bytes.Length);
                 _writer.Write(bytes);
                 _writer.Flush();

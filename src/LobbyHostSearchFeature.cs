@@ -121,10 +121,10 @@ namespace SyndicateMod
                     }
 
                     string trueName  = SanitizeForSearch(listing.TrueHostName ?? "");
-                    string realName  = SanitizeForSearch(listing.HostName ?? "");
+                    string hostName  = SanitizeForSearch(listing.HostName ?? "");
 
                     bool match = trueName.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0 ||
-                                 realName.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0;
+                                 hostName.IndexOf(q, StringComparison.OrdinalIgnoreCase) >= 0;
 
                     if (!match)
                     {

@@ -244,7 +244,7 @@ namespace SyndicateMod
                         // dist -1.5, giving t 1, which is pure fill. Corner pixel (0,0) has dist
                         // about 1.78 and stays transparent.
                         float alphaFactor = Mathf.Clamp01(0.5f - dist);
-                        float t = Mathf.Clamp01((-borderThickness + 0.5f - dist) / 1.0f);
+                        float t = Mathf.Clamp01(-borderThickness + 0.5f - dist);
 
                         Color transparentBorder = new Color(borderColor.r, borderColor.g, borderColor.b, borderColor.a * alphaFactor);
                         Color transparentFill = new Color(fillColor.r, fillColor.g, fillColor.b, fillColor.a * alphaFactor);
@@ -307,7 +307,7 @@ namespace SyndicateMod
                     else
                     {
                         float alphaFactor = Mathf.Clamp01(0.5f - dist);
-                        float t = Mathf.Clamp01((-borderThickness + 0.5f - dist) / 1.0f);
+                        float t = Mathf.Clamp01(-borderThickness + 0.5f - dist);
 
                         Color transparentBorder = new Color(borderC.r, borderC.g, borderC.b, borderC.a * alphaFactor);
                         Color transparentFill = new Color(fillC.r, fillC.g, fillC.b, fillC.a * alphaFactor);
@@ -323,14 +323,13 @@ namespace SyndicateMod
                         if (innerDist >= 0f)
                         {
                             // 1. Bright specular reflection on the top highlight rim
-                            float bottomEdge = fraction;
                             // The highlight grows over the top 35% of the height. At fraction 1
                             // and the default blurAmount of 0.45 it adds 0.0405 to each channel of
                             // a full-fill pixel, and the 1.8 power keeps it near zero just above
                             // fraction 0.65.
-                            if (bottomEdge > 0.65f)
+                            if (fraction > 0.65f)
                             {
-                                float bevelAmount = Mathf.Pow((bottomEdge - 0.65f) / 0.35f, 1.8f) * (0.09f * blurAmount) * t;
+                                float bevelAmount = Mathf.Pow((fraction - 0.65f) / 0.35f, 1.8f) * (0.09f * blurAmount) * t;
                                 c.r = Mathf.Clamp01(c.r + bevelAmount);
                                 c.g = Mathf.Clamp01(c.g + bevelAmount);
                                 c.b = Mathf.Clamp01(c.b + bevelAmount);
@@ -432,10 +431,10 @@ namespace SyndicateMod
                             float distOuter = Vector2.Distance(p, center);
                             float distInner = Vector2.Distance(p, cutCenter);
 
-                            bool in_circle = distOuter <= outerRadius;
-                            bool not_cut = distInner > innerRadius;
+                            bool inCircle = distOuter <= outerRadius;
+                            bool notCut = distInner > innerRadius;
 
-                            if (in_circle && not_cut)
+                            if (inCircle && notCut)
                                 inside++;
                         }
                     }

@@ -34,13 +34,10 @@ namespace SyndicateMod
             // nor the notifications are drawn.
             if (_watermarkBgStyle == null || _watermarkTextStyle == null) return;
 
-            if (_watermarkTextStyle != null)
-            {
-                // Keeps the single-line watermark from wrapping or being cut off when the measured
-                // width is tight.
-                _watermarkTextStyle.wordWrap = false;
-                _watermarkTextStyle.clipping = TextClipping.Overflow;
-            }
+            // Keeps the single-line watermark from wrapping or being cut off when the measured
+            // width is tight.
+            _watermarkTextStyle.wordWrap = false;
+            _watermarkTextStyle.clipping = TextClipping.Overflow;
 
             Event evt = Event.current;
             if (evt != null)
@@ -101,11 +98,7 @@ namespace SyndicateMod
 
             string playerName = GetLocalPlayerName();
             int ping = GetCurrentPing();
-            // `_fpsDisplay` is cast to float, so the text shows whatever value it holds and does
-            // no rounding here.
-            float fps = (float)_fpsDisplay;
-
-            string fpsStr = $"{fps} FPS";
+            string fpsStr = $"{_fpsDisplay} FPS";
             string pingStr = ping > 0 ? $"{ping} ms" : "0 ms";
 
             // A ping of zero or less gets a neutral theme color. Otherwise there are three bands:
@@ -750,7 +743,7 @@ namespace SyndicateMod
 
                     // The slide starts at least 150 px to the left, or farther for wide or
                     // right-placed items, so new items enter from off the left side.
-                    float slideDist = Mathf.Max(targetX + notifWidth + MaxCameraSize, 150f);
+                    float slideDist = Mathf.Max(targetX + notifWidth + SlideOffscreenMargin, 150f);
                     float slideX = -(1f - easeOutT) * slideDist;
 
                     float offsetX = -(1f - easeInT) * 45f;
@@ -801,12 +794,9 @@ namespace SyndicateMod
 
             int alphaInt = Mathf.RoundToInt(alpha * 255f);
             alphaInt = Mathf.Clamp(alphaInt, 0, 255);
-            string hexAlpha = ((byte)alphaInt).ToString("X2");
+            string hexAlpha = alphaInt.ToString("X2");
 
-            return _hexColorRegex.Replace(richText, new MatchEvaluator(m =>
-            {
-                return $"<color=#{m.Groups[1].Value}{hexAlpha}>";
-            }));
+            return _hexColorRegex.Replace(richText, m => $"<color=#{m.Groups[1].Value}{hexAlpha}>");
         }
 
         public enum NotificationType { Info, Success, Warning, Danger }
@@ -826,7 +816,7 @@ namespace SyndicateMod
         }
 
         // Extra slide distance past a toast's own right edge, so it enters from fully off screen.
-        private const float MaxCameraSize = 12f;
+        private const float SlideOffscreenMargin = 12f;
 
         private static readonly List<WatermarkNotificationItem> _activeNotifications = new List<WatermarkNotificationItem>();
         // Far in the past, so the first notification's sound is not taken for a repeat.

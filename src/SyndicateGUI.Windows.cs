@@ -137,7 +137,7 @@ namespace SyndicateMod
                 DrawSolidBox(new Rect(hueCursorX - 2f, hueRect.y - 1f, 4f, hueRect.height + 2f), Color.black);
                 DrawSolidBox(new Rect(hueCursorX - 1f, hueRect.y, 2f, hueRect.height), Color.white);
 
-                // ── Interaction Manager (Single Place) ──────────────────────
+                // ── Mouse Input ─────────────────────────────────────────────
                 if (ev != null)
                 {
                     // A left press starts a drag in whichever of the two areas it hits, and
@@ -255,7 +255,7 @@ namespace SyndicateMod
                         // colour at once.
                         if (((c >= '0' && c <= '9') || (c >= 'a' && c <= 'f') || (c >= 'A' && c <= 'F') || (c == '#' && _hexInputStr.Length == 0)) && _hexInputStr.Length < 7)
                         {
-                            _hexInputStr += char.ToUpperInvariant(c).ToString();
+                            _hexInputStr += char.ToUpperInvariant(c);
                             ApplyHexInput(_hexInputStr);
                             ev.Use();
                         }
