@@ -6,7 +6,6 @@ using System;
 using System.IO;
 using System.IO.Pipes;
 using System.Text;
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 public static class DiscordIpcServer
